@@ -1,0 +1,7 @@
+namespace Harf.Core;
+
+public enum Language
+{
+    Arabic = 0,
+    English = 1,
+}
