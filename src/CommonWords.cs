@@ -26,7 +26,7 @@ public static class CommonWords
 
     /// <summary>Whether the word is one of the language's most common words.</summary>
     public static bool Contains(string word, Language language) =>
-        language == Language.Arabic ? Arabic.Contains(NormalizeArabic(word)) : English.Contains(word.ToLowerInvariant());
+        (language == Language.Arabic ? Arabic : English).Contains(WordFrequency.Normalize(word, language));
 
     /// <summary>
     /// Drops tashkeel and tatweel, writes every alef form as bare alef, ى as ي
