@@ -13,7 +13,8 @@ namespace Harf.Core;
 /// Ordering: logical Arabic string -> visual LTR string
 ///
 /// Ordering for a right-to-left line:
-///   1. split into directional runs; ASCII letters and digits form Latin runs
+///   1. split into directional runs; ASCII letters and all digits form Latin runs,
+///      spaces and joiners between Latin words included
 ///   2. reverse each right-to-left run in place, mirroring paired punctuation
 ///   3. reverse the sequence of runs
 ///
@@ -127,7 +128,7 @@ public static class ArabicShaper
 
     // --- UAX #9 ------------------------------------------------------------
 
-    private static bool IsLtr(string ch) => ch.Length == 1 && char.IsAsciiLetterOrDigit(ch[0]);
+    private static bool IsLtr(string ch) => ch.Length == 1 && (char.IsAsciiLetter(ch[0]) || char.IsDigit(ch[0]));
 
     // Paired punctuation is mirrored when a right-to-left run is reversed.
     private static readonly Dictionary<string, string> Mirrored = new()
@@ -149,7 +150,7 @@ public static class ArabicShaper
             var latin = IsLtr(clusters[i]);
             while (i < clusters.Count)
             {
-                if (latin && (IsLtr(clusters[i]) || (".,:/-_@'".Contains(clusters[i])
+                if (latin && (IsLtr(clusters[i]) || (".,:/-_@' ".Contains(clusters[i])
                               && i + 1 < clusters.Count && IsLtr(clusters[i + 1]))))
                     run.Add(clusters[i++]);
                 else if (!latin && !IsLtr(clusters[i]))

@@ -119,11 +119,11 @@ public sealed class FrancoConverter
                     foreach (string value in values)
                     {
                         // A vowel letter written at word START is written with
-                        // an alef carrier.
+                        // an alef carrier; a vowel pair ending in i keeps its ya.
                         string letters = value;
                         if (position == 0 && "aeiou".Contains(pattern[0]) &&
                             !pattern.StartsWith("ee", StringComparison.Ordinal))
-                            letters = pattern[0] is 'o' or 'u' ? "او" : "ا";
+                            letters = pattern[0] is 'o' or 'u' ? "او" : pattern is "ai" or "ei" or "ii" ? "اي" : "ا";
                         expanded.Add(new Partial(arabic + letters, position + pattern.Length));
                     }
                     break; // longest matching rule only

@@ -24,6 +24,8 @@ public class ArabicShaperTests
     {
         Assert.Equal("(abc) \uFE8F", ArabicShaper.FixForUnsupportedApps("ب (abc)"));
         Assert.Equal("\uFE8F\n\uFE8F", ArabicShaper.FixForUnsupportedApps("ب\nب"));
+        Assert.Equal("hello world \uFE8F", ArabicShaper.FixForUnsupportedApps("ب hello world"));
+        Assert.Equal("١٢٣ \uFE8F", ArabicShaper.FixForUnsupportedApps("ب ١٢٣"));
 
         var latin = "plain (text)";
         Assert.Same(latin, ArabicShaper.FixForUnsupportedApps(latin));

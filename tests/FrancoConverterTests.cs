@@ -22,6 +22,7 @@ public class FrancoConverterTests
 
         Assert.Equal("البيت، الحلو", converter.Convert("el bet, al 7elw"));
         Assert.Equal("عربي 2024", converter.Convert("3arabi 2024"));
+        Assert.Equal("ايش", converter.Convert("eish"));
     }
 
     [Fact]
