@@ -36,7 +36,7 @@ public static class CommonWords
     {
         var result = new StringBuilder(word.Length);
         foreach (var c in word)
-            if (c is not ((>= '\u064B' and <= '\u0652') or '\u0670' or '\u0640'))
+            if (!ConversionDecider.IsArabicMark(c) && c != '\u0670')
                 result.Append(c switch
                 {
                     'أ' or 'إ' or 'آ' or 'ٱ' => 'ا',

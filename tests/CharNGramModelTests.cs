@@ -11,7 +11,10 @@ public class CharNGramModelTests
             var graphemes = Text.Graphemes("^" + word + "$");
             for (var n = 1; n <= CharNGramModel.Order; n++)
                 for (var i = 0; i + n <= graphemes.Length; i++)
-                    counts[string.Concat(graphemes[i..(i + n)])] = counts.GetValueOrDefault(string.Concat(graphemes[i..(i + n)])) + 1;
+                {
+                    var gram = string.Concat(graphemes[i..(i + n)]);
+                    counts[gram] = counts.GetValueOrDefault(gram) + 1;
+                }
         }
         return new CharNGramModel(string.Join("\n", counts.Select(pair => $"{pair.Key}\t{pair.Value}")));
     }
