@@ -218,7 +218,7 @@ public sealed class ConversionDecider
     public int Tier(string word, Language language)
     {
         if (Text.Length(word) < 2 || !IsPure(word, language)) return 0;
-        if (User.UsageCount(word, language) >= 3) return 4;
+        if (User.UsageCount(word, language) >= UserModel.VocabularyThreshold) return 4;
         if (CommonWords.Contains(word, language)) return 3;
         if (Rank(word, language) is {} rank)
         {
@@ -234,7 +234,7 @@ public sealed class ConversionDecider
     /// <summary>Frequency rank (1 = most common), or null when unknown.</summary>
     public int? Rank(string word, Language language)
     {
-        if (User.UsageCount(word, language) >= 3) return 1;
+        if (User.UsageCount(word, language) >= UserModel.VocabularyThreshold) return 1;
         if (CommonWords.Contains(word, language)) return 100;
         return Frequency.Rank(word, language);
     }

@@ -160,7 +160,7 @@ public sealed class FrancoConverter
         double score = Models?.Plausibility(arabic, Language.Arabic) ?? 0.0;
         if (final)
         {
-            if (User.UsageCount(arabic, Language.Arabic) >= 3)
+            if (User.UsageCount(arabic, Language.Arabic) >= UserModel.VocabularyThreshold)
                 score += 8.0;
             if (Frequency?.Rank(arabic, Language.Arabic) is int rank)
                 score += 4.0 + Math.Max(0.0, 4.0 - Math.Log10(rank));
