@@ -68,15 +68,15 @@ public static class ArabicShaper
     /// <summary>Groups each base character with the combining marks that follow it.</summary>
     private static List<(char Base, string Marks)> Clusters(string text)
     {
-        var marks = new List<(char Base, string Marks)>();
+        var clusters = new List<(char Base, string Marks)>();
         foreach (var c in text)
-            if (marks.Count > 0 && IsMark(c))
+            if (clusters.Count > 0 && IsMark(c))
             {
-                var m = marks[^1]; marks[^1] = (m.Base, m.Marks + c);
+                var m = clusters[^1]; clusters[^1] = (m.Base, m.Marks + c);
             }
             else
-                marks.Add((c, ""));
-        return marks;
+                clusters.Add((c, ""));
+        return clusters;
     }
     private static readonly Dictionary<char, (int Isolated, int Final)> LamAlef = new()
     {

@@ -19,49 +19,49 @@ public static class ConversionFeatures
     public static double[] Compute(string typed, Language from, string candidate, Language to, Language? context,
         ConversionDecider decider, LanguageModels models)
     {
-        var t = ConversionDecider.Core(typed);
-        var c = ConversionDecider.Core(candidate);
-        var tt = Math.Min(3, decider.Tier(t, from));
-        var tc = Math.Min(3, decider.Tier(c, to));
-        var lt = models.Plausibility(t, from);
-        var lcn = models.Plausibility(c, to);
-        var length = Text.Length(c);
+        var typedCore = ConversionDecider.Core(typed);
+        var candidateCore = ConversionDecider.Core(candidate);
+        var typedTier = Math.Min(3, decider.Tier(typedCore, from));
+        var candidateTier = Math.Min(3, decider.Tier(candidateCore, to));
+        var typedPlausibility = models.Plausibility(typedCore, from);
+        var candidatePlausibility = models.Plausibility(candidateCore, to);
+        var length = Text.Length(candidateCore);
         var shortWord = length <= 3;
-        var typo = tt == 0 && decider.Lexicon.HasSuggestions(t, from);
-        var rt = decider.Rank(t, from);
-        var rc = decider.Rank(c, to);
+        var typo = typedTier == 0 && decider.Lexicon.HasSuggestions(typedCore, from);
+        var typedRank = decider.Rank(typedCore, from);
+        var candidateRank = decider.Rank(candidateCore, to);
         var rankGain = 0.0;
         var bothRanked = 0.0;
-        if (rt is { } a && rc is { } b) { rankGain = (Math.Log10(a) - Math.Log10(b)) / 2; bothRanked = 1; }
+        if (typedRank is { } a && candidateRank is { } b) { rankGain = (Math.Log10(a) - Math.Log10(b)) / 2; bothRanked = 1; }
         // For unknown words, how common the nearest known spelling is.
-        var pt = tt == 0 ? RankScore(decider.Frequency.Nearest(t, from, 30000)?.Rank) : 0;
-        var pc = tc == 0 ? RankScore(decider.Frequency.Nearest(c, to, 30000)?.Rank) : 0;
-        var score = (lcn - lt) / 4;
+        var typedNearScore = typedTier == 0 ? RankScore(decider.Frequency.Nearest(typedCore, from, 30000)?.Rank) : 0;
+        var candidateNearScore = candidateTier == 0 ? RankScore(decider.Frequency.Nearest(candidateCore, to, 30000)?.Rank) : 0;
+        var plausibilityGain = (candidatePlausibility - typedPlausibility) / 4;
         return
         [
-            1, tt == 1 ? 1 : 0, tt == 2 ? 1 : 0, tt == 3 ? 1 : 0,
-            tc == 1 ? 1 : 0, tc == 2 ? 1 : 0, tc == 3 ? 1 : 0,
-            lt / 4,
-            lcn / 4,
-            score,
+            1, typedTier == 1 ? 1 : 0, typedTier == 2 ? 1 : 0, typedTier == 3 ? 1 : 0,
+            candidateTier == 1 ? 1 : 0, candidateTier == 2 ? 1 : 0, candidateTier == 3 ? 1 : 0,
+            typedPlausibility / 4,
+            candidatePlausibility / 4,
+            plausibilityGain,
             length <= 2 ? 1 : 0, length == 3 ? 1 : 0, length >= 6 ? 1 : 0,
             typo ? 1 : 0,
             context == from ? 1 : 0, context == to ? 1 : 0, to == Language.Arabic ? 1 : 0,
             rankGain, bothRanked,
             context == from && shortWord ? 1 : 0,
             shortWord && typo ? 1 : 0,
-            score * (shortWord ? 1 : 0),
-            (tt == 0 && tc == 0) ? 1 : 0,
-            RankScore(rt),
-            RankScore(rc),
-            pt,
-            pc,
-            pc * ((lt < -4.5) ? 1 : 0),
-            decider.RuleDecision(t, c, from, to, tt, tc, context).Convert ? 1 : 0,
-            LogFrequency(rt),
-            LogFrequency(rc),
+            plausibilityGain * (shortWord ? 1 : 0),
+            (typedTier == 0 && candidateTier == 0) ? 1 : 0,
+            RankScore(typedRank),
+            RankScore(candidateRank),
+            typedNearScore,
+            candidateNearScore,
+            candidateNearScore * ((typedPlausibility < -4.5) ? 1 : 0),
+            decider.RuleDecision(typedCore, candidateCore, from, to, typedTier, candidateTier, context).Convert ? 1 : 0,
+            LogFrequency(typedRank),
+            LogFrequency(candidateRank),
             Math.Min(length, 15) / 15.0,
-            (tt >= 2 && tc >= 2) ? 1 : 0,
+            (typedTier >= 2 && candidateTier >= 2) ? 1 : 0,
         ];
 
         double LogFrequency(int? rank) => rank is { } r ? 1 / (1 + Math.Log(r)) : 0.0;

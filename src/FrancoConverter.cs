@@ -166,10 +166,10 @@ public sealed class FrancoConverter
                 score += 4.0 + Math.Max(0.0, 4.0 - Math.Log10(rank));
             // Repeated adjacent letters are penalized.
             string[] graphemes = Text.Graphemes(arabic);
-            int triples = 0;
+            int repeats = 0;
             for (int i = 0; i + 1 < graphemes.Length; i++)
-                if (graphemes[i] == graphemes[i + 1]) triples++;
-            score -= triples * 0.3;
+                if (graphemes[i] == graphemes[i + 1]) repeats++;
+            score -= repeats * 0.3;
         }
         return score;
     }

@@ -39,8 +39,8 @@ public sealed class FrequencyLexicon : ILexicon
             foreach (string ch in alphabet)
             {
                 if (ch == graphemes[i]) continue;
-                var s = new List<string>(graphemes); s[i] = ch;
-                if (Known(s)) return true;
+                var substituted = new List<string>(graphemes); substituted[i] = ch;
+                if (Known(substituted)) return true;
             }
         }
         for (int i = 0; i <= graphemes.Length; i++)

@@ -60,10 +60,10 @@ public sealed class TextConverter
     private string ConvertWord(string word, IReadOnlyDictionary<string, string> map, Language target)
     {
         bool Valid(string w) => Lexicon != null && Lexicon.IsValid(ConversionDecider.Core(w), target);
-        string self = Map(word, map, longestMatch: true);
-        string first = Map(word, map, longestMatch: false);
-        if (self == first || Lexicon == null) return self;
-        return Valid(self) || !Valid(first) ? self : first;
+        string longest = Map(word, map, longestMatch: true);
+        string perGrapheme = Map(word, map, longestMatch: false);
+        if (longest == perGrapheme || Lexicon == null) return longest;
+        return Valid(longest) || !Valid(perGrapheme) ? longest : perGrapheme;
     }
 
     private static string Map(string word, IReadOnlyDictionary<string, string> map, bool longestMatch)
