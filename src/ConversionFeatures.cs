@@ -68,7 +68,5 @@ public static class ConversionFeatures
 
         // 1.0 at rank 1, 0.4 at rank 1,000, 0 by rank 100,000.
         static double RankScore(int? rank) => rank is { } r ? Math.Max(0, 1 - Math.Log10(r) / 5) : 0;
-
-        static double Flag(bool condition) => condition ? 1 : 0;
     }
 }

@@ -11,8 +11,8 @@ public static class DigitNormalizer
 {
     /// <summary>Arabic-Indic or Persian digit → '0'..'9'; null for every other char.</summary>
     public static char? AsciiDigit(char c) =>
-        c is >= (char)0x0660 and <= (char)0x0669 ? (char)(c - 0x0660 + '0')
-        : c is >= (char)0x06F0 and <= (char)0x06F9 ? (char)(c - 0x06F0 + '0')
+        c is >= '\u0660' and <= '\u0669' ? (char)(c - 0x0660 + '0')
+        : c is >= '\u06F0' and <= '\u06F9' ? (char)(c - 0x06F0 + '0')
         : null;
 
     /// <summary>

@@ -144,7 +144,7 @@ public sealed class FrancoConverter
         }
         string? best = complete
             .Distinct()
-            .Select(a => (a, final: Score(a, final: true)))
+            .Select(a => (a, Score(a, final: true)))
             .OrderByDescending(x => x.Item2)
             .ThenBy(x => x.Item1, StringComparer.Ordinal)
             .Select(x => x.Item1)
@@ -176,7 +176,7 @@ public sealed class FrancoConverter
 
     private readonly record struct Partial(string Arabic, int Position);
 
-    // MARK: romanization tables
+    // Romanization tables
 
     private static readonly Dictionary<string, string> Fixed = new()
     {
