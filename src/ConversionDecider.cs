@@ -23,16 +23,16 @@ public sealed class ConversionDecider
     /// and per-user context. With a Classifier the learned verdict decides;
     /// without one the rule-based path does.
     /// </summary>
-    public LanguageModels Models { get; set; }
+    public LanguageModels? Models { get; set; }
 
-    public ConversionClassifier Classifier { get; set; }
+    public ConversionClassifier? Classifier { get; set; }
 
     public ConversionDecider(
         ILexicon lexicon,
-        WordFrequency frequency = null,
-        UserModel user = null,
-        LanguageModels models = null,
-        ConversionClassifier classifier = null)
+        WordFrequency? frequency = null,
+        UserModel? user = null,
+        LanguageModels? models = null,
+        ConversionClassifier? classifier = null)
     {
         Lexicon = lexicon;
         Frequency = frequency ?? new WordFrequency();
@@ -45,7 +45,7 @@ public sealed class ConversionDecider
     {
         // Set when the candidate is itself a typo of a known word: the
         // corrected spelling to emit instead.
-        public string Replacement { get; init; }
+        public string? Replacement { get; init; }
     }
 
     // A candidate is only corrected to a nearby known word when the
@@ -128,7 +128,7 @@ public sealed class ConversionDecider
 
     // The candidate with its core replaced by the nearest frequent word, or
     // null when no correction applies.
-    private string TypoFix(string candidate, string core, Language language, int tier)
+    private string? TypoFix(string candidate, string core, Language language, int tier)
     {
         if (tier != 0 || Text.Length(core) < 4 ||
             (Models != null && Models.Plausibility(core, language) >= TypoFixMaxPlausibility))
